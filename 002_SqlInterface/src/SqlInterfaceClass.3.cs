@@ -880,7 +880,7 @@ namespace SqlInterface
             try
             {
                 var PhoneNumbers = from PhoneNumber in _CallerDb.TH_PhoneNumbers
-                                   where (PhoneNumber.PhoneNumber is null || PhoneNumber.PhoneNumber.Equals("") || PhoneNumber.FormattedPhoneNumber is null || PhoneNumber.FormattedPhoneNumber.Equals(""))
+                                   where (PhoneNumber.PhoneNumber == null || PhoneNumber.PhoneNumber.Equals("") || PhoneNumber.FormattedPhoneNumber == null || PhoneNumber.FormattedPhoneNumber.Equals(""))
                                    select PhoneNumber;
 
                 foreach (TH_PhoneNumber PhoneNumber in PhoneNumbers)
