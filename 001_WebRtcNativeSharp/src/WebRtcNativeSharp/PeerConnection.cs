@@ -65,10 +65,9 @@ namespace WebRtcNativeSharp
             // Fixed native buffer reused for every audio send. It is freed under the same lock
             // that SendAudio holds, so a send can never write into freed memory.
             _audioSendBufferPtr = Marshal.AllocHGlobal(AUDIO_SEND_BUFFER_SIZE);
-            // The arguments are passed as (height, strideY, strideU, strideV), so this is
-            // 1080*1920 + (1080+1080)*540 = 3,240,000 bytes, not the usual I420 size of 3,110,400
-            // for 1920x1080.
-            _maxVideoBufferSize = I420DataSize(MAX_VIDEO_HEIGHT, MAX_VIDEO_WIDTH, MAX_VIDEO_HEIGHT, MAX_VIDEO_HEIGHT);
+            // The arguments are passed as (height, strideY, strideU, strideV): the I420 size of
+            // 1920x1080, 3,110,400 bytes.
+            _maxVideoBufferSize = I420DataSize(MAX_VIDEO_HEIGHT, MAX_VIDEO_WIDTH, MAX_VIDEO_WIDTH / 2, MAX_VIDEO_WIDTH / 2);
             // The delegates are held in fields and GC handles so the collector cannot reclaim them
             // while native code still holds their function pointers.
             _callbackHandles = new GCHandle[]
@@ -360,11 +359,13 @@ namespace WebRtcNativeSharp
             };
         }
 
-        /// <summary>
-        /// Intentionally empty, so calling it has no effect.
-        /// </summary>
         public void RequestRefreshFrame()
         {
+            if (this._disposed)
+            {
+                return;
+            }
+            Pinvoke.WebRtcLib.RequestRefreshFrame(_id);
         }
 
         public void ScaleDownSendVideo(bool set)

@@ -1,0 +1,12 @@
+namespace WebRtcNativeSharp.Models
+{
+    public enum ConnectionState : int
+    {
+        New,
+        Connecting,
+        Connected,
+        Disconnected,
+        Failed,
+        Closed,
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebRtcNativeSharp.Models
+{
+    public class VideoEventArgs
+    {
+        public VideoFrame Frame { get; set; }
+    }
+}
