@@ -1604,7 +1604,7 @@ namespace CsVideoRx
                 this.StudioIndex = studioIndex;
                 this.LineFlags = lineFlags;
                 // doamin:  http://127.0.0.1:8080/signaling
-                signalRClient = new SignalRClient(url, _maxWebRtcClients);
+                signalRClient = new SignalRClient(url, _maxWebRtcClients, _acceptInsecureCertificates);
                 // Published before Connect() so a cancellation during connect can
                 // detach the handlers right away.
                 this._signalRClient = signalRClient;

@@ -81,7 +81,7 @@ namespace CsVideoRx
                 _lineInfoState[lineIndex].ReservedVideoTxStream = reserved;
             }
         }
-        public SignalRClient(string url, int maxWebRtcClients)
+        public SignalRClient(string url, int maxWebRtcClients, bool acceptInsecureCertificates)
         {
             // One entry is made per line index from 0 to maxWebRtcClients - 1. A negative count
             // throws here, and zero gives an empty array, so every state query returns false.
@@ -104,11 +104,11 @@ namespace CsVideoRx
                 opts.HttpMessageHandlerFactory = (message) =>
                 {
                     if (message is HttpClientHandler clientHandler)
-                    {// accept only valid server certificates
-                        // The handler rejects any certificate with any policy error, so
+                    {// accept only valid server certificates, unless insecure ones are accepted
+                        // Otherwise the handler rejects any certificate with any policy error, so
                         // self-signed or name-mismatched hub certificates fail the connection.
                         clientHandler.ServerCertificateCustomValidationCallback +=
-                                (sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
+                                (sender, certificate, chain, sslPolicyErrors) => { return acceptInsecureCertificates || sslPolicyErrors == SslPolicyErrors.None; };
 
                         // Build an ordered list of all SslProtocols supported by the current framework version
                         var orderedSslProtocols = new List<SslProtocols>

@@ -3,11 +3,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CsVideoRx")]
+
 namespace WebRtcNativeSharp.Pinvoke
 {
     /// <summary>
-    /// Every wrapper catches and traces exceptions, including a missing DLL or entry point, so
-    /// callers never see interop failures.
+    /// Every wrapper catches and traces exceptions, including a missing DLL or entry point.
+    /// Initialize also rethrows them, so its caller learns that the library did not load.
     /// </summary>
     internal static class WebRtcLib
     {
@@ -102,8 +104,7 @@ namespace WebRtcNativeSharp.Pinvoke
         {
             string videoDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Video");
             string ffmpegPath = Path.Combine(videoDir, "ffmpeg.dll");
-            // A missing dependency is only traced. The later native load then fails and is caught
-            // by the wrappers.
+            // A missing dependency is only traced. The later native load then fails in Initialize.
             if (!File.Exists(ffmpegPath))
             {
                 Trace.TraceError($"WebRtcLib: native dependency not found: {ffmpegPath}");
@@ -125,6 +126,7 @@ namespace WebRtcNativeSharp.Pinvoke
             catch (Exception ex)
             {
                 Trace.TraceError($"{nameof(WebRtcLib)}.{nameof(Initialize)} failed: {ex}");
+                throw;
             }
         }
 
