@@ -281,7 +281,7 @@ namespace SqlInterface
                                                   CallState = h.CallState,
                                                   CallerID = h.CallerID,
                                                   PhoneNumber = h.PhoneNumber,
-                                                  AnonymousTreatment = h.AnonymousTreatment,
+                                                  AnonymousTreatment = h.Anonym == true,
                                                   DisplayName = !string.IsNullOrEmpty(h.DisplayName) ? h.DisplayName : 
                                                                 !string.IsNullOrEmpty(h.WFullName) ? h.WFullName : h.WLabel,
                                                   LineType = h.LineType,
@@ -311,7 +311,7 @@ namespace SqlInterface
                         CallState = h.CallState,
                         CallerID = h.CallerID,
                         PhoneNumber = h.PhoneNumber,
-                        AnonymousTreatment = h.AnonymousTreatment == true ? true : false,
+                        AnonymousTreatment = h.Anonym == true ? true : false,
                         DisplayName = !string.IsNullOrEmpty(h.DisplayName)? h.DisplayName :
                                       !string.IsNullOrEmpty(h.WFullName)? h.WFullName : h.WLabel,
                         LineType = h.LineType,

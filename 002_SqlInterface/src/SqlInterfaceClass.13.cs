@@ -76,6 +76,7 @@ namespace SqlInterface
                 try
                 {
                     _CallerDb.SubmitChanges();
+                    id = webRtcInvitation.Id.ToString();
                     bWriteWebRtcInvitationValue = true;
                 }
                 catch (SqlException e)
@@ -236,6 +237,7 @@ namespace SqlInterface
             public int? CallerID;
             public string PhoneNumber;
             public bool AnonymousTreatment;
+            public bool? Anonym;
             public string DisplayName;
             public string LineType;
             public short? Cause;

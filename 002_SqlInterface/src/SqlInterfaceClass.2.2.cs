@@ -149,9 +149,8 @@ namespace SqlInterface
         /// <summary>
         /// Returns the id of the history row it wrote or kept. It returns 0 on any failure or
         /// missing data, and -1 when IdIsHistoryId is set and the entry it found is older than the
-        /// auto-lock time and not noted. With IdIsHistoryId set, Id is only checked for being above
-        /// zero, and the row is looked up by NewHistoryDetails.HistoryID. Without it, Id is the
-        /// caller id.
+        /// auto-lock time and not noted. With IdIsHistoryId set, Id is the history id (0 or below for
+        /// a new row of NewHistoryDetails.CallerID). Without it, Id is the caller id.
         /// </summary>
         public Int32 WriteHistory(Int32 Id, ref TH_History NewHistoryDetails, Boolean IdIsHistoryId)
         {
@@ -177,9 +176,6 @@ namespace SqlInterface
                     Int32 HistoryId = Id;
                     if (HistoryId > 0)
                     {
-                        // Id only decides whether a lookup happens; the id that is actually
-                        // searched for comes from the details object.
-                        HistoryId = NewHistoryDetails.HistoryID;
                         OldHistoryInfo = _CallerDb.TH_Histories.Where(History => History.HistoryID == HistoryId).FirstOrDefault();
                         if (OldHistoryInfo == null)
                         {
@@ -214,7 +210,7 @@ namespace SqlInterface
                 }
                 bIsNew = false;
                 nCallerId = Id;
-                GetCallerInfoFromCallerId(nCallerId, out OldHistoryInfo, true);
+                if (!GetCallerInfoFromCallerId(nCallerId, out OldHistoryInfo, true)) OldHistoryInfo = null;
             }
             if (OldHistoryInfo != null && OldHistoryInfo.EntryDateTime.HasValue)
             {
@@ -410,7 +406,7 @@ namespace SqlInterface
                 {
                     if (FormatPhoneNumber(Number, (nConnectionType < 0) | bUseAudioCodecAsStandard ? -1 : 1, nLineType, false, out NewPhoneNumber, out NewFormattedNumber))
                     {
-                        cellCallHistory.PhoneNumber = NewFormattedNumber;
+                        cellCallHistory.PhoneNumber = NewPhoneNumber;
                     }
                     else
                     {
