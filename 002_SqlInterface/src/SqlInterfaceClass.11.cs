@@ -669,7 +669,7 @@ namespace SqlInterface
                 else
                 {
                     // Full names are compared without regard to case.
-                    Countries = _CallerDb.TH_Countries.Where(Country => Country.Country.Equals(NameOfCountry, StringComparison.OrdinalIgnoreCase));
+                    Countries = _CallerDb.TH_Countries.Where(Country => String.Compare(Country.Country, NameOfCountry, true) == 0);
                 }
 
 

@@ -23,6 +23,8 @@ namespace SqlInterface
             try
             {
                 CreateDataContext();
+                // Stored in the form WritePhoneNumbersForCallerId stores and the number lookups search
+                FormatPhoneNumber(Number, Math.Max(1, NumberType), _nCurrentLineInterface, false, out Number, out _);
 
                 // The match needs both the exact number string and the caller, so the same number
                 // stored for another caller is not touched here and gets a row of its own.

@@ -331,6 +331,8 @@ partial class Session
 
     void Functions()
     {
+        // Text columns are COLLATE NOCASE: compared and sorted as SQL Server's case-insensitive collation does, also beyond ASCII
+        c.CreateCollation("NOCASE", (x, y) => string.Compare(x, y, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.CompareOptions.IgnoreCase));
         string Now() => TSql.DateText(DateTime.Now);
         c.CreateFunction("getdate", Now);
         c.CreateFunction("sysdatetime", Now);
