@@ -305,7 +305,7 @@ namespace SqlInterface
                             if (EditFilter != null)
                             {
                                 EditFilter.Title = Param1;
-                                EditFilter.LoginName = Param1 != null && Param2.Length > 0 ? Param2 : null;
+                                EditFilter.LoginName = Param2 != null && Param2.Length > 0 ? Param2 : null;
 
                                 // New Password to Protect Content Filter
                                 if (Param3.Length > 0)
@@ -526,14 +526,14 @@ namespace SqlInterface
                                     _CallerDb.SubmitChanges();
                                     bRet = true;
                                 }
-                                catch (SqlException)
+                                catch (SqlException ex)
                                 {
-                                    SendErrorMsg((Exception)cex, "ResetContentFilterData3");
+                                    SendErrorMsg(ex, "ResetContentFilterData3");
                                     bRet = false;
                                 }
-                                catch (Exception)
+                                catch (Exception gex)
                                 {
-                                    SendErrorMsg((Exception)cex, "ResetContentFilterData3");
+                                    SendErrorMsg(gex, "ResetContentFilterData3");
                                     bRet = false;
                                 }
                             }

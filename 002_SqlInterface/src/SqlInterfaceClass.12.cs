@@ -132,6 +132,7 @@ namespace SqlInterface
                                             CreatedLtc = h.CreatedLtc,
                                             DeviceName = h.DeviceName,
                                             StudioIndex = h.StudioIndex,
+                                            FirstName = h.FirstName, LastName = h.LastName,
                                             FullName = string.IsNullOrEmpty(h.FullName) ? string.IsNullOrEmpty(h.FirstName) ? h.LastName : h.FirstName + " " + h.LastName : h.FullName,
                                             Email = string.IsNullOrEmpty(h.Email) ? h.EMailCaller : h.Email,
 											City = h.City
@@ -198,6 +199,7 @@ namespace SqlInterface
                                             CreatedLtc = h.CreatedLtc,
                                             DeviceName = h.DeviceName,
                                             StudioIndex = h.StudioIndex,
+                                            EMailCaller = h.EMailCaller,
                                             FullName = string.IsNullOrEmpty(h.FullName) ? string.IsNullOrEmpty(h.FirstName) ? h.LastName : h.FirstName + " " + h.LastName : h.FullName,
                                             Email = string.IsNullOrEmpty(h.Email) ? h.EMailCaller : h.Email,
 											City = h.City
@@ -360,6 +362,7 @@ namespace SqlInterface
                                             CreatedLtc = h.CreatedLtc,
                                             DeviceName = h.DeviceName,
                                             StudioIndex = h.StudioIndex,
+                                            FirstName = h.FirstName, LastName = h.LastName, EMailCaller = h.EMailCaller,
                                             FullName = string.IsNullOrEmpty(h.FullName) ? string.IsNullOrEmpty(h.FirstName) ? h.LastName : h.FirstName + " " + h.LastName : h.FullName,
                                             Email = string.IsNullOrEmpty(h.Email) ? h.EMailCaller : h.Email
                                         })
