@@ -132,7 +132,8 @@ namespace SqlInterface
                                             CreatedLtc = h.CreatedLtc,
                                             DeviceName = h.DeviceName,
                                             StudioIndex = h.StudioIndex,
-                                            FirstName = h.FirstName, LastName = h.LastName,
+                                            FirstName = h.FirstName,
+                                            LastName = h.LastName,
                                             FullName = string.IsNullOrEmpty(h.FullName) ? string.IsNullOrEmpty(h.FirstName) ? h.LastName : h.FirstName + " " + h.LastName : h.FullName,
                                             Email = string.IsNullOrEmpty(h.Email) ? h.EMailCaller : h.Email,
 											City = h.City
@@ -362,7 +363,9 @@ namespace SqlInterface
                                             CreatedLtc = h.CreatedLtc,
                                             DeviceName = h.DeviceName,
                                             StudioIndex = h.StudioIndex,
-                                            FirstName = h.FirstName, LastName = h.LastName, EMailCaller = h.EMailCaller,
+                                            FirstName = h.FirstName,
+                                            LastName = h.LastName,
+                                            EMailCaller = h.EMailCaller,
                                             FullName = string.IsNullOrEmpty(h.FullName) ? string.IsNullOrEmpty(h.FirstName) ? h.LastName : h.FirstName + " " + h.LastName : h.FullName,
                                             Email = string.IsNullOrEmpty(h.Email) ? h.EMailCaller : h.Email
                                         })
