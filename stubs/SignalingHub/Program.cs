@@ -2,6 +2,7 @@
 // Usage: SignalingHub <port> <stunServer> <minPort> <maxPort> [<turnUrl> <turnUser> <turnPassword>]...
 // What a remote side does is triggered over HTTP: POST /hangup/{line}, /ndi/{line}/{true|false} (also told to clients
 // that join later), /blocked/{line}, /opened/{line}; GET /clients shows what each connected client has sent.
+// A line that a client drops from its lines in UpdateLines is hung up for it and forgotten, so adding it back starts it again.
 using System.Collections.Concurrent;
 using Microsoft.AspNetCore.SignalR;
 
@@ -58,12 +59,15 @@ class SignalingHub(WebRtcSettings settings) : Hub
     public async Task UpdateLines(short[] lines, string deviceName, int studio)
     {
         var me = Me;
-        short[] start;
+        short[] start, drop;
         lock (me)
         {
             (me.Lines, me.Device, me.Studio) = (lines, deviceName, studio);
+            drop = me.Started.Where(line => !lines.Contains(line)).ToArray();
+            me.Started.ExceptWith(drop);
             start = lines.Where(me.Started.Add).ToArray();
         }
+        foreach (var line in drop) await Clients.Caller.SendAsync("HangUp", line);
         await Clients.Caller.SendAsync("SetWebRtcSettings", settings);
         foreach (var line in start) await Clients.Caller.SendAsync("Start", line);
         foreach (var line in lines.Where(Ndi.ContainsKey)) await Clients.Caller.SendAsync("SetNdiStream", line, Ndi[line]);

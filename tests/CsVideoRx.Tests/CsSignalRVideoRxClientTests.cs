@@ -148,11 +148,17 @@ public class CsSignalRVideoRxClientTests : IDisposable
     [Fact]
     public void ChangingLinesOrClientNameWhileRunningReachesTheHub()
     {
-        Start("1");
+        Start("3");
         SetParameter("5", "Renamed");
         Until(() => Peers().Single().GetProperty("name").GetString() == "Renamed");
         Assert.Equal("0,2", string.Join(",", Peers().Single().GetProperty("lines").EnumerateArray()));
         SendUntilReceived(2);
+        // the dropped line 1 is hung up by the hub, line 0 goes on, and line 1 added back delivers again
+        Until(() => !_client.GetWebRtcStats(1, out _));
+        _client.SendVideo(1, _frame, Size, W, H, W, VideoFormatType.I420);
+        Assert.Equal(0, SendUntilReceived(0).LineIndex);
+        SetParameter("7", "Renamed");
+        Assert.Equal(1, SendUntilReceived(1).LineIndex);
     }
 
     [Fact]
