@@ -79,12 +79,17 @@ namespace SqlInterface
         /// Brings a phone number into the form stored in TH_PhoneNumber.PhoneNumber: "+&lt;country&gt;&lt;number&gt;"
         /// for national ("0..."), international ("+..." or "00...") and, with bAddLocalAreaCode, local numbers;
         /// internal numbers (up to the internal number length of the line) stay as they are or, with
-        /// bExpandInternalNumber, get the PBX number in front. Returns false, with the number unchanged, for a
+        /// bExpandInternalNumber, get the PBX number in front; the display form of FormatPhoneNumber, an internal number
+        /// after the in-house call label, is taken back as that number. Returns false, with the number unchanged, for a
         /// negative or audio codec phone type and for anything that is not a phone number.
         /// </summary>
         public bool NormalizePhoneNumber(string Number, int nPhoneType, int nLineInterface, bool bExpandInternalNumber, bool bAddLocalAreaCode, out string NormalizedNumber)
         {
             NormalizedNumber = Number;
+            if ((Number != null) && !String.IsNullOrEmpty(_sInHouseCallLabel) && Number.StartsWith(_sInHouseCallLabel + " "))
+            {
+                Number = Number.Substring(_sInHouseCallLabel.Length + 1);
+            }
             if ((Number == null) || (nPhoneType < 0) || (IsDigitsOnlyNumber(Number) == false) || IsAudioCodecPhoneType(nPhoneType))
             {
                 return false;

@@ -125,16 +125,15 @@ namespace SqlInterface
 
 				if (Chc != null)
 				{
-					Result = Chc;
+					// a copy: the number formatted below is not written back by the data context
+					Result = new TH_CallHistory();
+					Chc.CopyProperties(Result);
 
 					// if a phone call, format the number, otherwise leave it as it is
 					if ((Result.ConnectionType == null && Result.LineBit < 0x00010000) || Result.ConnectionType < 3)
 					{
 						if (bReturnFormattedPhoneNumbers == true)
 						{
-							// The formatted or normalized number overwrites PhoneNumber on the
-							// entity the data context tracks, so a later SubmitChanges on this
-							// context could write it back.
 							FormatPhoneNumber(Result.PhoneNumber, 1, _nCurrentLineInterface, false, out string _, out string sFormattedNumber);
 							Result.PhoneNumber = sFormattedNumber;
 						}
@@ -301,14 +300,17 @@ namespace SqlInterface
 						byCallStateResult = (byte)(Parameter >> 8);	// ignore the higher bits
 					}
 
+					// the number as given, normalized (as WriteCallHistory stores it) or formatted
+					FormatPhoneNumber(Number, 1, _nCurrentLineInterface, false, out string sNormedNumber, out string sFormatedNumber);
+
 					// first look only for = CallEnd.HasValue (means the call has properly ended)
-					CallHistoryEnum = from CallHistory in _CallerDb.TH_CallHistories where ((CallHistory.PhoneNumber == Number) && CallHistory.CallEnd.HasValue && ((CallHistory.CallState & byCallStateMask) == byCallStateResult)) orderby CallHistory.CallEnd descending select CallHistory;
+					CallHistoryEnum = from CallHistory in _CallerDb.TH_CallHistories where ((CallHistory.PhoneNumber == Number || CallHistory.PhoneNumber == sNormedNumber || CallHistory.PhoneNumber == sFormatedNumber) && CallHistory.CallEnd.HasValue && ((CallHistory.CallState & byCallStateMask) == byCallStateResult)) orderby CallHistory.CallEnd descending select CallHistory;
 
 					TH_CallHistory LastCall = CallHistoryEnum.FirstOrDefault();
 					if (LastCall == null)
 					{
 						// if not found look for CallStart.HasValue (last call didn't properly end, e.g. VSS closed by Windows ending the process).
-						CallHistoryEnum = from CallHistory2 in _CallerDb.TH_CallHistories where ((CallHistory2.PhoneNumber == Number) && CallHistory2.CallStart.HasValue && ((CallHistory2.CallState & byCallStateMask) == byCallStateResult)) orderby CallHistory2.CallStart descending select CallHistory2;
+						CallHistoryEnum = from CallHistory2 in _CallerDb.TH_CallHistories where ((CallHistory2.PhoneNumber == Number || CallHistory2.PhoneNumber == sNormedNumber || CallHistory2.PhoneNumber == sFormatedNumber) && CallHistory2.CallStart.HasValue && ((CallHistory2.CallState & byCallStateMask) == byCallStateResult)) orderby CallHistory2.CallStart descending select CallHistory2;
 
 						LastCall = CallHistoryEnum.FirstOrDefault();
 					}

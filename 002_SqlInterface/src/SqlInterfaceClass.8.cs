@@ -343,10 +343,18 @@ namespace SqlInterface
             var Rc = false;
             try
             {
-                // The existing context is reused, so the submit only writes changes tracked by
-                // that context. A CallerInfo object not loaded through it is not tracked.
+                // The existing context is reused. A CallerInfo object it does not track is copied
+                // into the row of CallerId, which then stands in for it.
                 if (_CallerDb == null) CreateDataContext(); // Set the standard query mode
                 if (nFilterId < 0) nFilterId = _nContentFilterId;
+                if (_CallerDb.TH_Callers.GetOriginalEntityState(CallerInfo) == null)
+                {
+                    TH_Caller Existing = _CallerDb.TH_Callers.Where(Caller => Caller.CallerID == CallerId).FirstOrDefault();
+                    CallerInfo.CallerID = Existing.CallerID;
+                    CallerInfo.SSMA_TimeStamp = Existing.SSMA_TimeStamp;
+                    CallerInfo.CopyProperties(Existing);
+                    CallerInfo = Existing;
+                }
 
                 // Empty strings must become null before the submit, because LINQ to SQL would
                 // otherwise write them instead of null.

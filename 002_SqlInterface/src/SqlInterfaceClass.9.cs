@@ -24,7 +24,7 @@ namespace SqlInterface
             {
                 CreateDataContext();
                 // Stored in the form WritePhoneNumbersForCallerId stores and the number lookups search
-                FormatPhoneNumber(Number, Math.Max(1, NumberType), _nCurrentLineInterface, false, out Number, out _);
+                FormatPhoneNumber(Number, Math.Max(1, NumberType), _nCurrentLineInterface, false, out Number, out String FormattedNumber);
 
                 // The match needs both the exact number string and the caller, so the same number
                 // stored for another caller is not touched here and gets a row of its own.
@@ -36,6 +36,7 @@ namespace SqlInterface
                     bCallStateRequired = true;
                     PhoneInfo = new TH_PhoneNumber();
                     PhoneInfo.PhoneNumber = Number;
+                    PhoneInfo.FormattedPhoneNumber = FormattedNumber;
                     // Types below 1 are raised to 1, so zero or a negative type is stored as type
                     // 1.
                     PhoneInfo.PhoneTypeID = Math.Max(1, NumberType);
@@ -48,6 +49,7 @@ namespace SqlInterface
                     // practice and an existing row never triggers a history entry.
                     bCallStateRequired = PhoneInfo.PhoneNumber != Number;
                     PhoneInfo.PhoneNumber = Number;
+                    PhoneInfo.FormattedPhoneNumber = FormattedNumber;
                     PhoneInfo.PhoneTypeID = Math.Max(1, NumberType);
                     PhoneInfo.CallerID = nCallerId;
                 }
@@ -234,6 +236,8 @@ namespace SqlInterface
                     if (!useCount.Contains(Index))
                     {
                         TH_PhoneNumber PhoneInfo = null;
+                        Int32 nType = Math.Max(1, NumberTypes[Index]);
+                        FormatPhoneNumber(Number, nType, _nCurrentLineInterface, false, out String NewFormattedStr, out String NewFormattedNewStr);
 
                         // If no anonymous row is left, an anonymous input always gets a new row
                         // and is never matched by number.
@@ -245,18 +249,13 @@ namespace SqlInterface
                         {
                             // SingleOrDefault throws if the caller already has two rows with this
                             // number. The outer catch then returns false without saving anything.
-                            PhoneInfo = PhoneNumberInfo.SingleOrDefault(n => n.PhoneNumber.Equals(Number));
+                            PhoneInfo = PhoneNumberInfo.SingleOrDefault(n => n.PhoneNumber.Equals(NewFormattedStr));
                         }
-                        // A match is made on the raw number while the value stored is the
-                        // formatted one. An input that differs only in formatting therefore finds
-                        // no row and is inserted.
                         Boolean bAddNumber = PhoneInfo == null;
                         if (PhoneInfo == null)
                         {
                             PhoneInfo = new TH_PhoneNumber();
                         }
-                        Int32 nType = Math.Max(1, NumberTypes[Index]);
-                        FormatPhoneNumber(Number, nType, _nCurrentLineInterface, false, out String NewFormattedStr, out String NewFormattedNewStr);
                         if (isAnonymous[Index])
                         {
                             PhoneInfo.PhoneNumber = String.IsNullOrWhiteSpace(NewFormattedStr) ? "***" : NewFormattedStr;

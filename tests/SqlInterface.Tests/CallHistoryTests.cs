@@ -83,6 +83,8 @@ public class CallHistoryTests
         Assert.True(Call(sql, "030 1234567", id, 2, true, 60, privacy: true));
         Assert.True(sql.GetCallerInfoFromCallerId(id, out TH_CallHistory call, true, false, false));
         Assert.Equal("030 1234567", call.PhoneNumber);
+        Assert.True(Call(sql, "0309999999", 0, 20, true, 60)); // a write on the context of that read
+        Assert.Equal("+49309999999 +49301234567 +49301234567", Numbers(List(sql, 0)));
         Assert.True(sql.GetCallerInfoFromCallerId(id, out call, false, false, false));
         Assert.Equal("+49301234567", call.PhoneNumber);
         Assert.Equal(noon.AddMinutes(-2), call.CallEnd);
@@ -91,7 +93,7 @@ public class CallHistoryTests
         Assert.Equal(noon.AddMinutes(-2), last);
         Assert.True(sql.GetLastCallerInfoFromCallerId(id, 2, 0x0080, out last));
         Assert.Equal(noon.AddMinutes(-10), last);
-        Assert.True(sql.GetLastCallerInfoFromNumber("+49301234567", 2, 0x0080, out last));
+        Assert.True(sql.GetLastCallerInfoFromNumber("0301234567", 2, 0x0080, out last));
         Assert.Equal(noon.AddMinutes(-10), last);
         Assert.True(sql.GetDataPrivacyFromLastCallsFromNumber("0301234567", out bool? privacy));
         Assert.True(privacy);

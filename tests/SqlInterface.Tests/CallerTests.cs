@@ -57,6 +57,7 @@ public class CallerTests
         Assert.True(sql.GetCallerInfoFromCallerId(annId, -1, false, out TH_Caller read, false));
         Assert.Equal(("Ann", "Lee", null), (read.FirstName, read.LastName, read.Field0));
         Assert.NotNull(read.LastChange);
+        Numbers(sql, annId, false); // renews the data context: the edit goes into the row of annId all the same
         read.FirstName = read.LastName = "";
         Assert.True(sql.WriteCallerInfo(annId, -1, ref read));
         Assert.True(sql.WriteDataPrivacyValue(bobId, true));
@@ -101,14 +102,16 @@ public class CallerTests
     public void PhoneNumbersOfACaller()
     {
         var messages = new List<string>();
-        var sql = Open(server.NewDatabase(), messages);
+        string db = server.NewDatabase();
+        var sql = Open(db, messages);
         int id = Caller(sql, "Lee");
         Assert.True(sql.AddNewPhoneNumberForCallerId(id, "030 1234567", 1, out int home));
         Assert.True(sql.AddNewPhoneNumberForCallerId(id, "+49 171 7654321", 2, out int mobile));
         Assert.True(sql.AddNewPhoneNumberForCallerId(id, "+49301234567", 1, out int again));
         Assert.Equal(home, again);
         Assert.Equal(new[] { "+49301234567", "+491717654321" }, Numbers(sql, id, false));
-        Assert.Equal(new[] { "030 1234567", "01717654321" }, Numbers(sql, id, true));
+        Assert.Equal(new[] { "030 1234567", "01717654321" }, Numbers(Open(db, messages), id, true));
+        Assert.True(sql.WritePhoneNumbersForCallerId(id, new List<string> { "030 1234567", "0171 7654321" }, new List<int> { 1, 2 }, new List<int> { 0, 0 }));
         Assert.Equal(2, sql.GetPhoneNumberIdFromCallerId(id, out var phoneIds, false));
         Assert.Equal(new[] { home, mobile }, phoneIds);
         Assert.True(sql.GetCallerIdFromPhoneNumberId(mobile, out int owner));
@@ -118,6 +121,11 @@ public class CallerTests
 
         Assert.True(sql.WritePhoneNumbersForCallerId(id, new List<string> { "0171 7654322", "123", "0043 1 234567" }, new List<int> { 2, 1, 3 }, new List<int> { mobile, 0, 0 }));
         Assert.Equal(new[] { "Intern 123", "01717654322", "+431234567" }, Numbers(sql, id, true));
+        List<string> shown = new List<string>(); List<int> types = new List<int>(), shownIds = new List<int>(), found = new List<int>();
+        sql.GetCallerPhoneNumbersFromCallerId(id, ref shown, ref types, ref shownIds, true, false);
+        Assert.True(sql.WritePhoneNumbersForCallerId(id, shown, types, shownIds));
+        Assert.Equal(new[] { "123", "+491717654322", "+431234567" }, Numbers(sql, id, false));
+        Assert.Equal(1, sql.GetCallerIdFromNumber("123", 1, 6, -1, ref found));
         sql.GetPhoneNumberIdFromCallerId(id, out phoneIds, false);
         Assert.Contains(mobile, phoneIds);
         Assert.DoesNotContain(home, phoneIds);
@@ -216,7 +224,7 @@ public class CallerTests
         Assert.Equal(1, sql.GetCallerIdFromNumber("01 999 123", 1, 0, -1, ref found));
         Assert.Equal(0, sql.GetCallerIdFromNumber("01 999 123", 1, 6, -1, ref found));
         Set(sql, 0, "Hausruf", "Wien", "Österreich", "2", "01", "+43", "1");
-        Assert.Equal(new[] { "+431234567", "+43316123456", "+49301234567", "123" }, Numbers(sql, id, true));
+        Assert.Equal(new[] { "+431234567", "+49301234567", "123" }, Numbers(sql, Caller(sql, "Huber", "234567", "+49 30 1234567", "123"), true));
         Assert.Empty(messages);
     }
 
