@@ -244,7 +244,7 @@ namespace SqlInterface
                             if (_CallerDb == null) CreateDataContext();
 
                             newFilter.Title = Param1;
-                            newFilter.LoginName = Param2;
+                            newFilter.LoginName = Param2 != null && Param2.Length > 0 ? Param2 : null;
 
                             // New Password to Protect Content Filter
                             if (Param3.Length > 0)
@@ -284,6 +284,7 @@ namespace SqlInterface
                         catch (SqlException ex) // Write to log
                         {
                             SendErrorMsg(ex, "AddNewContentFilter - " + Param1);
+                            _CallerDb.TH_ContentFilters.DeleteOnSubmit(newFilter); // a refused insert leaves nothing pending
                             FilterId = 0;
                         }
                         catch (Exception gex) // Write to log

@@ -44,7 +44,7 @@ namespace SqlInterface
                     webRtcInvitation.CopyProperties(existing);
                 }
 
-                existing.DeviceName = _deviceName;
+                existing.DeviceName = _deviceName ?? "";
 
                 if (!existing.CreatedLtc.HasValue)
                 {

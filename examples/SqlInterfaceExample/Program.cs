@@ -56,13 +56,17 @@ static class Program
     }
 
     // As an installer does: a database that does not exist yet is created and gets the base tables of CreateBaseTables.sql.
+    // A database that exists (1801) or a refused login is left to ConnectServer, which reports it.
     static void Install(string master, string target, string database)
     {
         using (var c = new SqlConnection(master))
         {
-            c.Open();
-            try { new SqlCommand("CREATE DATABASE [" + database + "]", c).ExecuteNonQuery(); }
-            catch (SqlException e) when (e.Number == 1801) { return; }
+            try
+            {
+                c.Open();
+                new SqlCommand("CREATE DATABASE [" + database + "]", c).ExecuteNonQuery();
+            }
+            catch (SqlException e) when (e.Number == 1801 || e.Number == 18456) { return; }
         }
         using (var c = new SqlConnection(target))
         {

@@ -118,6 +118,10 @@ partial class Session
         foreach (var x in cols.Where(x => x.Type.Name == "timestamp"))
             foreach (var ev in new[] { "INSERT", "UPDATE" })
                 Exec($"CREATE TRIGGER \"{table}$rowversion_{ev}\" AFTER {ev} ON \"{table}\" BEGIN UPDATE \"$dbts\" SET v = v + 1; UPDATE \"{table}\" SET \"{x.Name}\" = (SELECT unhex(printf('%016X', v)) FROM \"$dbts\") WHERE rowid = NEW.rowid; END");
+        // binary(n) is padded with zeros when it is stored, as SQL Server does
+        foreach (var x in cols.Where(x => x.Type.Name == "binary" && x.Type.Len > 0))
+            foreach (var ev in new[] { "INSERT", $"UPDATE OF \"{x.Name}\"" })
+                Exec($"CREATE TRIGGER \"{table}$pad_{x.Name}_{ev[..6]}\" AFTER {ev} ON \"{table}\" WHEN length(NEW.\"{x.Name}\") < {x.Type.Len} BEGIN UPDATE \"{table}\" SET \"{x.Name}\" = unhex(hex(NEW.\"{x.Name}\") || hex(zeroblob({x.Type.Len} - length(NEW.\"{x.Name}\")))) WHERE rowid = NEW.rowid; END");
     }
 
     void CreateTable(string table, List<Column> cols, List<string> pk, List<(string Name, List<string> Cols)> unique)
@@ -284,7 +288,7 @@ partial class Session
                     if (pk.Count > 0 && cols.Any(x => x.Pk > 0)) throw new SqlError(1779, $"Table '{table}' already has a primary key defined on it.");
                     col = col with { Pk = pk.Count > 0 ? 1 : 0, NotNull = col.NotNull || pk.Count > 0 };
                     bool constant = col.Default == null || !Regex.IsMatch(col.Default, @"[A-Za-z_]\s*\(");
-                    if (!col.Identity && col.Type.Name != "timestamp" && col.Pk == 0 && constant && (!col.NotNull || col.Default != null))
+                    if (!col.Identity && col.Type.Name is not ("timestamp" or "binary") && col.Pk == 0 && constant && (!col.NotNull || col.Default != null))
                         Exec($"ALTER TABLE \"{table}\" ADD COLUMN {ColumnSql(col, false)}");
                     else
                     {

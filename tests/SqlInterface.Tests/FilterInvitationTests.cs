@@ -65,6 +65,8 @@ public class FilterInvitationTests
         Assert.Equal("Teens", Cf(sql, 0, "teen", "new").Out1);
         Assert.True(Cf(sql, 5, "Teens", "teen", "", 0, id).Ok);
         Assert.True(Cf(sql, 0, "teen", "any").Ok);
+        Assert.False(Cf(sql, 5, "Twins", "teen", "").Ok);
+        Assert.True(Cf(sql, 5, "Open", "", "").Ok & Cf(sql, 5, "Open too", "", "").Ok);
         Assert.True(Cf(sql, 5, "Teens", null, "", 0, id).Ok);
         var record = Records(sql, id).Single();
         Assert.Equal(("Teens", null, ""), (record.Title, record.LoginName, record.PasswordHash));
@@ -97,15 +99,18 @@ public class FilterInvitationTests
     public void ContentFilterDefaultsAndResetRestoreFilters()
     {
         string db = server.NewDatabase();
-        var sql = server.Connect(db, new List<string>());
+        var messages = new List<string>();
+        var sql = server.Connect(db, messages);
         Cf(sql, 5, "Kids", "kid", "secret");
         Cf(sql, 5, "Renamed", "", "", 0, 2);
         Context(db).ExecuteCommand("DELETE FROM TH_ContentFilter WHERE FilterID = {0}", 5);
         Assert.True(sql.UpdateContentFilterDefaultData());
         var defaults = Enumerable.Range(1, 16).Select(n => "Filter " + n).ToList();
         Assert.Equal(defaults.Select(t => t == "Filter 2" ? "Renamed" : t).Concat(new[] { "Kids" }), Records(sql).Select(f => f.Title));
+        sql = server.Connect(db, messages); // the filters as read back from the database
         Assert.True(Cf(sql, 9, p4: 1).Ok);
         Assert.Equal(defaults, Records(sql).Select(f => f.Title));
+        Assert.Empty(messages);
     }
 
     class Recorder : SqlInterfaceClass
@@ -196,6 +201,9 @@ public class FilterInvitationTests
     public void InvitationWriteEditAndDelete()
     {
         var sql = server.Connect(null, new List<string>());
+        var early = new TH_WebRTC { Label = "Before the device is set", FullName = "Eve Early" };
+        Assert.True(sql.WriteWebRtcInvitation(ref early, out _));
+        Assert.Equal("Eve Early", Invitations(sql, 5).Single().Split('|')[6]);
         var invitation = new TH_WebRTC { Label = "Morning", FullName = "Nick Stage" };
         string id = Write(sql, "Desk1", invitation);
         var edit = new TH_WebRTC { ClusterID = invitation.ClusterID, Label = "Evening", FullName = "Nick Stage" };
