@@ -135,6 +135,8 @@ public class CsSignalRVideoRxClientTests : IDisposable
     {
         Start("1");
         SendUntilReceived(0);
+        // another instance with fewer lines leaves this one's line count as it is
+        new CsSignalRVideoRxClient(2);
         Assert.True(_client.GetWebRtcStats(0, out string json));
         JsonElement line = JsonDocument.Parse(json).RootElement;
         Assert.Equal(1, line.GetProperty("outbound").GetProperty("FramesSent").GetInt64());

@@ -19,10 +19,10 @@ namespace CsVideoRx
     {
         #region Variables
         /// <summary>
-        /// This is shared by every instance and each constructor overwrites it. All line-index
-        /// bounds checks and the SignalRClient line count use the latest value.
+        /// Set by the constructor. All line-index bounds checks and the SignalRClient line count
+        /// use this instance's value.
         /// </summary>
-        private static short _maxWebRtcClients = 16;      //  maximum numbers of webrtc client instances, when you use all instances too many memroy is used
+        private short _maxWebRtcClients = 16;      //  maximum numbers of webrtc client instances, when you use all instances too many memroy is used
         #region Task and Timer Control
 
         // Task and Timer Control
@@ -643,7 +643,11 @@ namespace CsVideoRx
                     // WebRTC peer connections, so they must NOT be freed here.
                     clean = false;
                 }
-                DisposeAllWebRtcClients();
+                else
+                {
+                    // The run has ended; a run still going disposes them at its own end.
+                    DisposeAllWebRtcClients();
+                }
 
                 // Wait for the detached per-client teardowns (OnStop path) before
                 // the native library is terminated below.
@@ -1008,12 +1012,12 @@ namespace CsVideoRx
             Trace.TraceInformation(@"CsSignalRVideoRxClient.OnStop(lineIndex:{0})", lineIndex.ToString());
             if (lineIndex >= 0 && lineIndex < _maxWebRtcClients)
             {
-                WebRtcClient client = _webRtcClient[lineIndex];
+                // Atomic swap: the slot is cleared before disposal starts, and a concurrent run
+                // cleanup cannot take the same client. A following OnStart for the same line
+                // builds a new client instead of reusing the stopped one.
+                WebRtcClient client = Interlocked.Exchange(ref _webRtcClient[lineIndex], null);
                 if (client != null)
                 {
-                    // The slot is cleared before disposal starts. A following OnStart for the same
-                    // line builds a new client instead of reusing the stopped one.
-                    _webRtcClient[lineIndex] = null;
                     client.Description -= OnLocalWebRtcDescription;
                     client.IceCandidate -= OnLocalWebRtcIceCandidate;
                     client.VideoReceived -= OnVideReceivedFromWebRtc;
