@@ -205,7 +205,7 @@ namespace SqlInterface
             if ( bTableCreated == false )
             {
                 // This call is outside the try, so a failure here is not caught in this method.
-                if ( _CallerDb.IsMember( "db_owner" ) != 1 )
+                if ( _CallerDb?.IsMember( "db_owner" ) != 1 )
                 {
                     SendMsg( 0, 0, "Database user has no db_owner right" );
                 }
@@ -450,7 +450,7 @@ namespace SqlInterface
             // the new columns.
             if ( bTableCreated == false )
             {
-                if ( _CallerDb.IsMember( "db_owner" ) != 1 )
+                if ( _CallerDb?.IsMember( "db_owner" ) != 1 )
                 {
                     SendMsg( 0, 0, "Database user has no db_owner right" );
                 }
@@ -714,7 +714,7 @@ namespace SqlInterface
             // The same db_owner warning as for the other tables, shown only on failure.
             if ( bTableCreated == false )
             {
-                if ( _CallerDb.IsMember( "db_owner" ) != 1 )
+                if ( _CallerDb?.IsMember( "db_owner" ) != 1 )
                 {
                     SendMsg( 0, 0, "Database user has no db_owner right" );
                 }
@@ -895,7 +895,7 @@ namespace SqlInterface
             // success.
             if ( bTableCreated == false )
             {
-                if ( _CallerDb.IsMember( "db_owner" ) != 1 )
+                if ( _CallerDb?.IsMember( "db_owner" ) != 1 )
                 {
                     SendMsg( 0, 0, "Database user has no db_owner right" );
                 }
@@ -1062,12 +1062,11 @@ namespace SqlInterface
 
                 try
                 {
-                    // LayoutID has no default, so SQL Server accepts this NOT NULL column only
-                    // while the table has no rows. Otherwise the error is not 2705 and is reported
-                    // through the outer catch.
+                    // The default lets SQL Server add this NOT NULL column to a table that has
+                    // rows already; those rows get LayoutID 0.
                     _CallerDb.ExecuteCommand(
                     "ALTER TABLE TH_Layouts " +
-                    "ADD LayoutID int NOT NULL");
+                    "ADD LayoutID int NOT NULL DEFAULT(0)");
                 }
                 catch ( SqlException e )
                 {
@@ -1215,7 +1214,7 @@ namespace SqlInterface
             // The same warning path as the other Update methods.
             if ( bTableCreated == false )
             {
-                if ( _CallerDb.IsMember( "db_owner" ) != 1 )
+                if ( _CallerDb?.IsMember( "db_owner" ) != 1 )
                 {
                     SendMsg( 0, 0, "Database user has no db_owner right" );
                 }

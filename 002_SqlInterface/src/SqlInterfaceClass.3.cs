@@ -480,7 +480,7 @@ namespace SqlInterface
             {
                 // Schema changes need db_owner. The role is only checked after a failure, to
                 // explain it.
-                if (_CallerDb.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
+                if (_CallerDb?.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
             }
 
             // _bDbUpdateFailed is cleared at the start and set from the result, so it reflects
@@ -572,7 +572,7 @@ namespace SqlInterface
             }
             if (!bUpdated)
             {
-                if (_CallerDb.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
+                if (_CallerDb?.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
             }
 
             _bDbUpdateFailed = bUpdated == false;
@@ -768,7 +768,7 @@ namespace SqlInterface
             }
             if (!bUpdated)
             {
-                if (_CallerDb.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
+                if (_CallerDb?.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
             }
 
             _bDbUpdateFailed = bUpdated == false;
@@ -853,7 +853,7 @@ namespace SqlInterface
             }
             if (!bUpdated)
             {
-                if (_CallerDb.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
+                if (_CallerDb?.IsMember("db_owner") != 1) SendMsg(0, 0, "Database user has no db_owner right");
             }
 
             _bDbUpdateFailed = bUpdated == false;
@@ -890,10 +890,11 @@ namespace SqlInterface
                     // delete-or-placeholder path, not the formatting path.
                     if (String.IsNullOrWhiteSpace(PhoneNumber.PhoneNumber))
                     {
-                        // if PhoneNumber is empty, look for another phone number of the same caller
+                        // if PhoneNumber is empty, look for another, not empty phone number of the same
+                        // caller; a row made "***" above counts, as its tracked object holds that value
                         TH_PhoneNumber PhoneNumberForCallerId = (from novEntry in _CallerDb.TH_PhoneNumbers
                                                                  where novEntry.CallerID == PhoneNumber.CallerID && novEntry.PhoneNumberID != PhoneNumber.PhoneNumberID
-                                                                 select novEntry).FirstOrDefault();
+                                                                 select novEntry).AsEnumerable().FirstOrDefault(novEntry => !String.IsNullOrWhiteSpace(novEntry.PhoneNumber));
                         if (PhoneNumberForCallerId is null)
                         {
                             // no other phone number for the same caller ID, so set this one to "***".
@@ -929,6 +930,7 @@ namespace SqlInterface
                 // One submit covers every edit and delete from the loop. A failure here applies to
                 // the whole batch, not a single row.
                 _CallerDb.SubmitChanges(); // Submit changes to database
+                bSuccess = true;
             }
             catch (ChangeConflictException ex)
             {
@@ -937,6 +939,7 @@ namespace SqlInterface
                 try
                 {
                     _CallerDb.SubmitChanges();
+                    bSuccess = true;
                 }
                 catch (SqlException sqlEx)
                 {
@@ -969,7 +972,7 @@ namespace SqlInterface
             {
                 SendMsg(0, 0, "Deleted empty PhoneNumber for CallerId:" + sDeletedPhoneNumbersZeile);
             }
-            // bSuccess is returned as it stands. Callers learn about changes through
+            // bSuccess tells whether the repairs were stored. Callers learn about changes through
             // bAnyTableUpdated.
             return bSuccess;
         }

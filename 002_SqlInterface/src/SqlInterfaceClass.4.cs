@@ -189,7 +189,7 @@ namespace SqlInterface
             if (bUpdateSuccess == false)
             {
                 // Database user has no create right for db_owner role
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                 {
                     SendMsg(0, 0, "Database user has no db_owner right");
                 }
@@ -593,7 +593,7 @@ SET IDENTITY_INSERT TH_ContentFilter OFF", nI + 1);
             if (bUpdateSuccess == false)
             {
                 // Database user has no create right for db_owner role
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                 {
                     SendMsg(0, 0, "Database user has no db_owner right");
                 }
@@ -739,7 +739,7 @@ SET IDENTITY_INSERT TH_ContentFilter OFF", nI + 1);
             if (bUpdateSuccess == false)
             {
                 // Database user has no create right for db_owner role
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                 {
                     SendMsg(0, 0, "Database user has no db_owner right");
                 }
@@ -924,11 +924,10 @@ nPhoneTypeId, sPhoneType, nConnectionType, nCodecParameter
 
             try
             {
-                // UpdatePhoneTypeEntry is run even on rows that already match, so each call copies
-                // the existing row once more and moves its numbers to the copy. Callers are
-                // expected to check IsNeedUpdatePhoneTypeTableForCollaborationServer first.
-                UpdatePhoneTypeEntry(5, 0x40, "TEAMS", 1);
-                UpdatePhoneTypeEntry(6, 0x42, "WhatsApp", 2);
+                // Only an entry that does not match yet is updated, so a row that already matches
+                // is not copied once more and its numbers stay where they are.
+                if (IsNeedUpdatePhoneTypeEntry(5, 0x40)) UpdatePhoneTypeEntry(5, 0x40, "TEAMS", 1);
+                if (IsNeedUpdatePhoneTypeEntry(6, 0x42)) UpdatePhoneTypeEntry(6, 0x42, "WhatsApp", 2);
 
                 // Needed, if in same db has already table TH_PhoneType with default entries
                 if (!IsNeedUpdatePhoneTypeTableForCollaborationServer())
@@ -951,7 +950,7 @@ nPhoneTypeId, sPhoneType, nConnectionType, nCodecParameter
             if (bUpdateSuccess == false)
             {
                 // Database user has no create right for db_owner role
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                 {
                     SendMsg(0, 0, "Database user has no db_owner right");
                 }
@@ -1312,7 +1311,7 @@ nPhoneTypeId, sPhoneType, nConnectionType, nCodecParameter
             if (bUpdateSuccess == false)
             {
                 // Database user has no create right for db_owner role
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                 {
                     SendMsg(0, 0, "Database user has no db_owner right");
                 }

@@ -16,7 +16,7 @@ namespace SqlInterface
   {
     ~SqlInterfaceClass()
     {
-      Dispose(true);
+      Dispose(false);
     }
 
     /// <summary>
@@ -551,7 +551,7 @@ namespace SqlInterface
         // IS_MEMBER returns 1 only for membership, so 0 or null both count as no db_owner role;
         // this hint is only sent after a failed update, because creating and altering tables needs
         // that role.
-        bool bIsOwner = _CallerDb.IsMember("db_owner") == 1;
+        bool bIsOwner = _CallerDb?.IsMember("db_owner") == 1;
         if (bIsOwner == false)
           SendMsg(0, 0, "Database user has no db_owner right");
       }
@@ -765,22 +765,19 @@ namespace SqlInterface
     }
 
     /// <summary>
-    /// Drops the high surrogate U+D83C, low surrogates U+DF00 to U+DFFF and chars U+FE00 to U+FEFF;
-    /// other chars are kept in order.
+    /// Drops the surrogate pairs U+D83C U+DF00 to U+DFFF (U+1F300 to U+1F3FF) and chars U+FE00 to
+    /// U+FEFF; other chars are kept in order.
     /// </summary>
     static String RemoveSpecialUnicodeCharacters(string str)
     {
       System.Text.StringBuilder buf = new System.Text.StringBuilder(str.Length);
-      foreach (char ch in str)
+      for (int i = 0; i < str.Length; i++)
       {
-        // ignore this HighSurrogate
-        if (ch == '\ud83c')
+        char ch = str[i];
+        // ignore this HighSurrogate with an upper LowSurrogate
+        if (ch == '\ud83c' && i + 1 < str.Length && str[i + 1] >= '\udf00' && str[i + 1] <= '\udfff')
         {
-          continue;
-        }
-        // ignore upper LowSurrogates
-        if (ch >= '\udf00' && ch <= '\udfff')
-        {
+          i++;
           continue;
         }
         // ignore VariationSelectors

@@ -327,7 +327,7 @@ namespace SqlInterface
                 // has its current columns.
                 if (!EliminatateEmptyPhoneNumbersIfAvailable(ref bDbHasBeenUpdated))
                 {
-                    _bDbUpdateFailed = false;
+                    _bDbUpdateFailed = true;
                 }
             }
 
@@ -569,7 +569,7 @@ namespace SqlInterface
             {
                 // A result other than 1 adds a hint about missing owner rights; the step still
                 // counts as failed.
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                     SendMsg(0, 0, "Database user has no db_owner right");
             }
 
@@ -869,7 +869,7 @@ namespace SqlInterface
 
             if (!bRet)
             {
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                     SendMsg(0, 0, "Database user has no db_owner right");
             }
 
@@ -961,7 +961,7 @@ namespace SqlInterface
 
             if (!bRet)
             {
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                     SendMsg(0, 0, "Database user has no db_owner right");
             }
 
@@ -1083,7 +1083,7 @@ namespace SqlInterface
 
             if (!bRet)
             {
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                     SendMsg(0, 0, "Database user has no db_owner right");
             }
 
@@ -1269,7 +1269,7 @@ namespace SqlInterface
 
             if (!bRet)
             {
-                if (_CallerDb.IsMember("db_owner") != 1)
+                if (_CallerDb?.IsMember("db_owner") != 1)
                     SendMsg(0, 0, "Database user has no db_owner right");
             }
 
