@@ -53,7 +53,7 @@ namespace SqlInterface
                 
                 if (targetProperty.GetSetMethod(true) != null && targetProperty.GetSetMethod(true).IsPrivate) continue;
                 
-                if ((targetProperty.GetSetMethod().Attributes & MethodAttributes.Static) != 0) continue;
+                if ((targetProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) != 0) continue;
                 
                 if (!targetProperty.PropertyType.IsAssignableFrom(srcProp.PropertyType)) continue;
                 
@@ -79,7 +79,7 @@ namespace SqlInterface
                           where srcProp.CanRead
                           && targetProperty != null
                           && (targetProperty.GetSetMethod(true) != null && !targetProperty.GetSetMethod(true).IsPrivate)
-                          && (targetProperty.GetSetMethod().Attributes & MethodAttributes.Static) == 0
+                          && (targetProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) == 0
                           && targetProperty.PropertyType.IsAssignableFrom(srcProp.PropertyType)
                           select new { sourceProperty = srcProp, targetProperty = targetProperty };
             //map the properties
@@ -104,7 +104,7 @@ namespace SqlInterface
                           where srcProp.CanRead
                           && targetProperty != null
                           && (targetProperty.GetSetMethod(true) != null && !targetProperty.GetSetMethod(true).IsPrivate)
-                          && (targetProperty.GetSetMethod().Attributes & MethodAttributes.Static) == 0
+                          && (targetProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) == 0
                           && targetProperty.PropertyType.IsAssignableFrom(srcProp.PropertyType)
                           select new { sourceProperty = srcProp, targetProperty = targetProperty };
             //map the properties

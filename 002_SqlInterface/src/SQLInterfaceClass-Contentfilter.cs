@@ -550,8 +550,8 @@ namespace SqlInterface
                             }
                         }
 
-                        // Now update filter with default data
-                        bRet = UpdateContentFilterDefaultData();
+                        // Now update filter with default data; a failed delete above still fails the reset
+                        bRet = UpdateContentFilterDefaultData() && bRet;
 
                     }
                     catch (SqlException ex)  // Write to log

@@ -204,14 +204,14 @@ namespace SqlInterface
                 try
                 { _CallerDb.SubmitChanges(); }
                 catch (SqlException saEx)
-                { SendErrorMsg(saEx, MethodBase.GetCurrentMethod().Name); }
+                { SendErrorMsg(saEx, MethodBase.GetCurrentMethod().Name); nRecordsChanged = 0; }
                 catch (Exception ex)
-                { SendErrorMsg(ex, MethodBase.GetCurrentMethod().Name); }
+                { SendErrorMsg(ex, MethodBase.GetCurrentMethod().Name); nRecordsChanged = 0; }
             }
             catch (SqlException saEx)
-            { SendErrorMsg(saEx, MethodBase.GetCurrentMethod().Name); }
+            { SendErrorMsg(saEx, MethodBase.GetCurrentMethod().Name); nRecordsChanged = 0; }
             catch (Exception ex)
-            { SendErrorMsg(ex, MethodBase.GetCurrentMethod().Name); }
+            { SendErrorMsg(ex, MethodBase.GetCurrentMethod().Name); nRecordsChanged = 0; }
 
             return (nRecordsChanged > 0);
 
@@ -272,9 +272,9 @@ namespace SqlInterface
                 {
                     string strQuery;
                     if (_bUseContentFilter == true)
-                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [TH_CallHistory].[FilterID] = {5} AND\r\n[SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) \r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss"), Filter, nMaxItems, _nContentFilterId);
+                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [TH_CallHistory].[FilterID] = {5} AND\r\n[SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) \r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), Filter, nMaxItems, _nContentFilterId);
                     else
-                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) \r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss"), Filter, nMaxItems);
+                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) \r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), Filter, nMaxItems);
                     HistoryData = _CallerDb.ExecuteQuery<HistoryItem>(strQuery).Select(h => new HistoryItem()
                                               {
                                                   CallID = h.CallID,
@@ -302,9 +302,9 @@ namespace SqlInterface
                 {
                     string strQuery;
                     if (_bUseContentFilter == true)
-                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [TH_CallHistory].[FilterID] = {5} AND\r\n[SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) AND\r\n({3})\r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss"), Filter, nMaxItems, _nContentFilterId);
+                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [TH_CallHistory].[FilterID] = {5} AND\r\n[SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) AND\r\n({3})\r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), Filter, nMaxItems, _nContentFilterId);
                     else
-                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) AND\r\n({3})\r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss"), Filter, nMaxItems);
+                        strQuery = string.Format("SELECT TOP {4} CallID, CallState, c.CallerID, PhoneNumber, c.Anonym, DisplayName, LineType, Cause, CallStart, CallEnd, LastName, FirstName, LineBit, ConnectionType, CodecParameter, c.DataPrivacy, c.Email, w.Email AS  WEMail, w.FullName AS WFullName, w.Label AS WLabel\r\nFROM [TH_CallHistory] \r\nLEFT JOIN [TH_Caller] AS c\r\nON [TH_CallHistory].CallerID = c.CallerID \r\nLEFT JOIN [TH_WebRTC] AS w\r\nON [TH_CallHistory].PhoneNumber = convert(nvarchar(175), w.Id) \r\nWHERE [SystemIndex] = {0} AND\r\n(([LineBit] & {1}) != 0)  AND\r\n([CallEnd] > \'{2}\') AND\r\n([CallState] != 0) AND\r\n({3})\r\nORDER BY [CallEnd] DESC", _uSystemIndex, nLineBits, StartDate.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), Filter, nMaxItems);
                     HistoryData = _CallerDb.ExecuteQuery<HistoryItem>(strQuery).Select(h => new HistoryItem()
                     {
                         CallID = h.CallID,

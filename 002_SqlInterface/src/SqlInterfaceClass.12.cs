@@ -46,19 +46,19 @@ namespace SqlInterface
                     // because NULL never compares as less than.
                     case 1:
                         // The UTC cut-off is written into the SQL as a text literal, so the server
-                        // has to parse this date format.
-                        thArgument += " AND ([ExpirationUtc] < '" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss") + "')) ";
+                        // has to parse this date format; its separators are fixed, whatever the culture.
+                        thArgument += " AND ([ExpirationUtc] < '" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')) ";
                         break;
                     // Filter 2 keeps only entries that never expire.
                     case 2:
                         thArgument += " AND ([ExpirationUtc] IS NULL)) ";
                         break;
                     case 3:
-                        thArgument += " AND ([ExpirationUtc] IS NULL OR [ExpirationUtc] > '" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss") + "')) ";
+                        thArgument += " AND ([ExpirationUtc] IS NULL OR [ExpirationUtc] > '" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')) ";
                         break;
                     case 0:
                     default:
-                        thArgument += " AND ([ExpirationUtc] IS NULL OR [ExpirationUtc] > '" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss") + "')) ";
+                        thArgument += " AND ([ExpirationUtc] IS NULL OR [ExpirationUtc] > '" + DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "')) ";
                         break;
                 }
                 // Every branch below assigns result; the loop depends on that and would throw on

@@ -20,6 +20,7 @@ namespace SqlInterface
         {
             Boolean bRet = false, bCallStateRequired = false;
             PhoneId = 0;
+            TH_PhoneNumber PhoneInfo = null;
             try
             {
                 CreateDataContext();
@@ -28,7 +29,7 @@ namespace SqlInterface
 
                 // The match needs both the exact number string and the caller, so the same number
                 // stored for another caller is not touched here and gets a row of its own.
-                TH_PhoneNumber PhoneInfo = _CallerDb.TH_PhoneNumbers.Where(PhoneNumber => PhoneNumber.PhoneNumber.Equals(Number) && PhoneNumber.CallerID == nCallerId).FirstOrDefault();
+                PhoneInfo = _CallerDb.TH_PhoneNumbers.Where(PhoneNumber => PhoneNumber.PhoneNumber.Equals(Number) && PhoneNumber.CallerID == nCallerId).FirstOrDefault();
                 if (PhoneInfo == null)
                 {
                     // A new row counts as a new number, so a history entry is owed once it has
@@ -67,6 +68,7 @@ namespace SqlInterface
                 try
                 {
                     _CallerDb.SubmitChanges();
+                    PhoneId = PhoneInfo.PhoneNumberID;
                     bRet = true;
                 }
                 catch (SqlException Ex)
@@ -90,8 +92,8 @@ namespace SqlInterface
                 SendErrorMsg(Ex, MethodInfo.GetCurrentMethod().Name);
                 bRet = false;
             }
-            // PhoneId stays 0 when the first submit failed, so nothing is logged for a number that
-            // was never stored.
+            // PhoneId stays 0 when the number could not be stored, so nothing is logged for a number
+            // that was never stored.
             if (bCallStateRequired && PhoneId > 0)
             {
                 DateTime? dtCurrentTime = DateTime.Now;
@@ -156,6 +158,7 @@ namespace SqlInterface
                     if (nAnonymousPhoneNumberId < 0 && IsAnonymousNumber(PhoneInfo.PhoneNumber))
                     {
                         nAnonymousPhoneNumberId = PhoneInfo.PhoneNumberID;
+                        oldName = PhoneInfo.PhoneNumber;
                     }
                     else
                     {
@@ -241,7 +244,7 @@ namespace SqlInterface
 
                         // If no anonymous row is left, an anonymous input always gets a new row
                         // and is never matched by number.
-                        if (nAnonymousPhoneNumberId < 0 && isAnonymous[Index])
+                        if (nAnonymousPhoneNumberId < 0 && IsAnonymousNumber(Number))
                         {
                             PhoneInfo = null;
                         }
@@ -256,7 +259,7 @@ namespace SqlInterface
                         {
                             PhoneInfo = new TH_PhoneNumber();
                         }
-                        if (isAnonymous[Index])
+                        if (IsAnonymousNumber(Number))
                         {
                             PhoneInfo.PhoneNumber = String.IsNullOrWhiteSpace(NewFormattedStr) ? "***" : NewFormattedStr;
                             PhoneInfo.FormattedPhoneNumber = String.IsNullOrWhiteSpace(NewFormattedNewStr) ? "***" : NewFormattedNewStr;

@@ -146,6 +146,10 @@ public class CallHistoryTests
         Assert.Equal("+49301111111 +49302222222", Numbers(List(sql, 0)));
         Assert.Equal("+49302222222", Numbers(List(sql, 0, lineBits: 2)));
         Assert.Equal("+49302222222", Numbers(List(sql, 0, max: 1)));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fi-FI"); // '.' separates date and time parts
+        try { Assert.Equal("+49301111111 +49302222222", Numbers(List(sql, 0))); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]

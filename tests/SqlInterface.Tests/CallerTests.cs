@@ -133,6 +133,11 @@ public class CallerTests
         Assert.Equal(new[] { "+431234567" }, Numbers(sql, id, false));
         Assert.True(sql.WritePhoneNumbersForCallerId(id, new List<string>(), new List<int>(), new List<int>()));
         Assert.Equal(new[] { "***" }, Numbers(sql, id, false));
+        // more numbers than ids: the new number replaces the anonymous row, whose calls lose the caller
+        Assert.True(sql.WritePhoneNumbersForCallerId(id, new List<string> { "030 7654321" }, new List<int> { 1 }, new List<int>()));
+        Assert.Equal(new[] { "+49307654321" }, Numbers(sql, id, false));
+        using (var ctx = new CallerDataContext(sql.BuildConnectString(server.DataSource, db, SqlServerFixture.User, SqlServerFixture.Password, "")))
+            Assert.Equal(0, ctx.TH_CallHistories.Count(h => h.CallerID == id && h.PhoneNumber == "***"));
         Assert.Empty(messages);
     }
 

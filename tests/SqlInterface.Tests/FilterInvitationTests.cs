@@ -195,6 +195,10 @@ public class FilterInvitationTests
         Assert.Equal(new[] { "Nick Stage" }, Invitations(sql, 5, 0, "Ann").Select(l => l.Split('|')[6]));
         Assert.Equal(new[] { "Cid Cole" }, Invitations(sql, 5, 0, "cid@").Select(l => l.Split('|')[6]));
         Assert.Empty(Invitations(sql, 5, 0, "nobody"));
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI"); // '.' separates date and time parts
+        try { Assert.Equal(new[] { "Cid Cole", "Nick Stage" }, Invitations(sql, 1).Select(l => l.Split('|')[0])); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
@@ -273,8 +277,11 @@ public class LibraryHelperTests
     }
 
     [Fact]
-    public void DecodeEncodedNonAsciiCharacters() =>
+    public void DecodeEncodedNonAsciiCharacters()
+    {
         Assert.Equal("<b> ü\n/ x<", SqlInterfaceClass.DecodeEncodedNonAsciiCharacters("&lt;b&gt; \\u00fc\\n\\/ \\ud83c\\udf89x\\ufe0f&amp;lt;"));
+        Assert.Equal("\ud83d\udfe0 \ud83c\udc04", SqlInterfaceClass.DecodeEncodedNonAsciiCharacters("\\ud83d\\udfe0 \\ud83c\\udc04"));
+    }
 
     [Fact]
     public void CrcAndHexCrypt()
@@ -283,6 +290,7 @@ public class LibraryHelperTests
         string crypted = CryptHelper.CryptString("Hallo Welt");
         Assert.Equal("Hallo Welt", CryptHelper.DecryptString(crypted));
         Assert.Equal("\0allo Welt", CryptHelper.DecryptString("0" + crypted.Substring(1)));
+        Assert.Equal("Zeile 1\r\nZeile 2", CryptHelper.DecryptString(CryptHelper.CryptString("Zeile 1\r\nZeile 2")));
     }
 
     [Fact]
@@ -308,18 +316,18 @@ public class LibraryHelperTests
         Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", CryptHelper.GetSha256PasswordHash("c", "ab"));
     }
 
-    class Source { public int X { get; set; } public string S { get; set; } public object O { get; set; } public int Fixed => 5; }
-    class Target { public int X { get; set; } public string S { get; set; } public string O { get; set; } public int Fixed { get; private set; } public long Y { get; set; } }
+    class Source { public int X { get; set; } public string S { get; set; } public object O { get; set; } public string Inner { get; set; } public int Fixed => 5; }
+    class Target { public int X { get; set; } public string S { get; set; } public string O { get; set; } public int Fixed { get; private set; } public long Y { get; set; } public string Inner { get; internal set; } }
 
     [Fact]
     public void ReflectionCopyProperties()
     {
         var target = new Target { O = "kept", Y = 9 };
-        new Source { X = 3, S = "s", O = "o" }.CopyProperties(target);
-        Assert.Equal((3, "s", "kept", 0, 9L), (target.X, target.S, target.O, target.Fixed, target.Y));
-        new Source { X = 4 }.LinqCopyPropertiesIfAvailable(target);
-        Assert.Equal((4, "s"), (target.X, target.S));
+        new Source { X = 3, S = "s", O = "o", Inner = "i" }.CopyProperties(target);
+        Assert.Equal((3, "s", "kept", 0, 9L, "i"), (target.X, target.S, target.O, target.Fixed, target.Y, target.Inner));
+        new Source { X = 4, Inner = "j" }.LinqCopyPropertiesIfAvailable(target);
+        Assert.Equal((4, "s", "j"), (target.X, target.S, target.Inner));
         new Source { X = 5 }.LinqCopyProperties(target);
-        Assert.Equal((5, (string)null, "kept"), (target.X, target.S, target.O));
+        Assert.Equal((5, (string)null, "kept", (string)null), (target.X, target.S, target.O, target.Inner));
     }
 }

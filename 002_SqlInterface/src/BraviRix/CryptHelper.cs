@@ -137,9 +137,10 @@ namespace BraviRix
 
 
             var sb = new StringBuilder();
-            foreach (var ch in retText)
+            for (var i = 0; i < retText.Length; ++i)
                 {
-                sb.Append(((int)ch).ToString("X2"));
+                // every text character takes four hex digits (a kept '\n' or '\r' too), each crc digit two
+                sb.Append(((int)retText[i]).ToString(i < plainText.Length ? "X4" : "X2"));
                 }
 
             sb.Append('\n');
