@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using BraviRix;
@@ -195,10 +196,10 @@ public class FilterInvitationTests
         Assert.Equal(new[] { "Nick Stage" }, Invitations(sql, 5, 0, "Ann").Select(l => l.Split('|')[6]));
         Assert.Equal(new[] { "Cid Cole" }, Invitations(sql, 5, 0, "cid@").Select(l => l.Split('|')[6]));
         Assert.Empty(Invitations(sql, 5, 0, "nobody"));
-        var culture = System.Globalization.CultureInfo.CurrentCulture;
-        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI"); // '.' separates date and time parts
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fi-FI"); // '.' separates date and time parts
         try { Assert.Equal(new[] { "Cid Cole", "Nick Stage" }, Invitations(sql, 1).Select(l => l.Split('|')[0])); }
-        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
