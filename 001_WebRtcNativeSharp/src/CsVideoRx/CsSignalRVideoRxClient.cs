@@ -1111,7 +1111,7 @@ namespace CsVideoRx
                     e.Frame.Width, e.Frame.Height,
                     e.Frame.Width, e.Frame.Width / 2, e.Frame.Width / 2,  // stride_y.stride_u.stride_v
                     e.Frame.Data, e.Frame.Size, // IntPtr to video data
-                    (long)e.Frame.Timestamp)
+                    e.Frame.Timestamp)
                 );
                 // This is refreshed only while a handler is attached. Without one, the receive
                 // timeout expires and the timer stops the run.
@@ -1275,7 +1275,7 @@ namespace CsVideoRx
             // certificates, [3] enable video, [4] line mask. Missing or unparsable flags stay
             // false or 0.
             int cntParam = Parameters.Count;
-            bool bVal = false, bEnableVideo = false, bDisplayTallyLamp = false, bChangedLine = false, bChangedStudioIndex = false;
+            bool bAcceptInsecureCertificates = false, bEnableVideo = false, bDisplayTallyLamp = false, bChangedLine = false, bChangedStudioIndex = false;
             uint lineMask = 0;
             isModifiedApiAccess = false;
 
@@ -1283,7 +1283,7 @@ namespace CsVideoRx
             {
                 if (int.TryParse(Parameters[2], out int i))
                 {
-                    bVal = (i != 0) ? true : false;
+                    bAcceptInsecureCertificates = (i != 0) ? true : false;
                 }
             }
 
@@ -1324,7 +1324,7 @@ namespace CsVideoRx
             {
                 this._sMcsApiAddress = (cntParam > 0) ? Parameters[0] : "";
                 this._sMcsDeviceName = (cntParam > 1) ? Parameters[1] : "";
-                this._acceptInsecureCertificates = bVal;
+                this._acceptInsecureCertificates = bAcceptInsecureCertificates;
                 // The config dialog instance never enables video.
                 this._enableVideo = isConfigDialogIndex ? false : bEnableVideo;
 

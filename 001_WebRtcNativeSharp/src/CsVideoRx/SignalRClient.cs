@@ -119,7 +119,7 @@ namespace CsVideoRx
                         };
 
                         // Tls13
-                        orderedSslProtocols.Add((SslProtocols)0x00003000);
+                        orderedSslProtocols.Add(SslProtocols.Tls13);
 
                         // Cumulatively set supported protocols in order of value
                         var candidateValue = SslProtocols.None;
