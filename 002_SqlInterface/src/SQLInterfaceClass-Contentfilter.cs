@@ -152,11 +152,11 @@ namespace SqlInterface
                                 {
                                     int nLen = (Result[0] << 8) | Result[1];
 
-                                    byte[] Decrypt = new byte[nLen];
-                                    System.Buffer.BlockCopy(Result, 2, Decrypt, 0, nLen);
-                                    string PasswordHelper = CryptHelper.DecryptStringAesFromBytes(Decrypt, Key);
+                                    byte[] Encrypted = new byte[nLen];
+                                    System.Buffer.BlockCopy(Result, 2, Encrypted, 0, nLen);
+                                    string Password = CryptHelper.DecryptStringAesFromBytes(Encrypted, Key);
 
-                                    bStatus = PasswordHelper.Equals(Param2);
+                                    bStatus = Password.Equals(Param2);
                                 }
                             }
                             else
@@ -279,7 +279,7 @@ namespace SqlInterface
                             // Automerge database values for members that client has not modified.
                             _CallerDb.ChangeConflicts.ResolveAll(RefreshMode.OverwriteCurrentValues);
                             FilterId = newFilter.FilterID;
-                            SendErrorMsg((Exception)cex, "AddNewContentFilter - " + Param1);
+                            SendErrorMsg(cex, "AddNewContentFilter - " + Param1);
                         }
                         catch (SqlException ex) // Write to log
                         {
@@ -338,7 +338,7 @@ namespace SqlInterface
                         catch (ChangeConflictException cex)
                         {
                             // Automerge database values for members that client has not modified.
-                            SendErrorMsg((Exception)cex, "EditContentFilter - " + Param1);
+                            SendErrorMsg(cex, "EditContentFilter - " + Param1);
                             _CallerDb.ChangeConflicts.ResolveAll(RefreshMode.KeepChanges);
                             try
                             {
@@ -519,7 +519,7 @@ namespace SqlInterface
                             }
                             catch (ChangeConflictException cex)
                             {
-                                SendErrorMsg((Exception)cex, "ResetContentFilterData2");
+                                SendErrorMsg(cex, "ResetContentFilterData2");
                                 _CallerDb.ChangeConflicts.ResolveAll(System.Data.Linq.RefreshMode.KeepChanges);
 
                                 try

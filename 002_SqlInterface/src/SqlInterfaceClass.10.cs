@@ -133,7 +133,7 @@ namespace SqlInterface
                             bSuccess = true;
                         }
 
-                        if ((int?)(nOrder) != (int?)(byte?)(History.NotedOrder))
+                        if (nOrder != History.NotedOrder)
                         {
                             History.NotedOrder = nOrder;
                             nNotedOrder = (short)(nOrder.HasValue ? (byte)nOrder : -1);
@@ -229,43 +229,43 @@ namespace SqlInterface
 
                 CreateDataContext();
 
-                string a = "";
-                string b = "";
-                string l = "";
+                string sDirectionFilter = "";
+                string sStateFilter = "";
+                string sFlagFilter = "";
 
                 uint Both = 3u;
                 uint Incoming = 1u;
                 uint Outgoing = 2u;
-                uint Connected = 4u;
-                uint Ended = 8u;
-                uint Missed = 12u;
+                uint Pretalk = 4u;
+                uint OnAir = 8u;
+                uint BothStates = 12u;
 
                 if ( ( ( ( uFilterFlags ) & Both ) == 0  ) || ( ( ( uFilterFlags ) & Both ) == Both))
-                    a = "";
+                    sDirectionFilter = "";
                 else if ( ( ( uFilterFlags ) & Incoming ) != 0 )
-                    a = " ([CallState] & 128) != 0";
+                    sDirectionFilter = " ([CallState] & 128) != 0";
                 else if ( ( ( uFilterFlags ) & Outgoing ) != 0 )
-                    a = " ([CallState] & 128) = 0";
+                    sDirectionFilter = " ([CallState] & 128) = 0";
 
-                if ( ( ( ( uFilterFlags ) & Missed ) == 0  ) || ( ( ( uFilterFlags ) & Missed ) == Missed ))
-                    b = "";
-                else if ( ( ( uFilterFlags ) & Ended ) != 0 )
-                    b = " ([CallState] & 8) = 8";
-                else if ( ( ( uFilterFlags ) & Connected ) != 0 )
-                    b = " ([CallState] & 10) = 2";
+                if ( ( ( ( uFilterFlags ) & BothStates ) == 0  ) || ( ( ( uFilterFlags ) & BothStates ) == BothStates ))
+                    sStateFilter = "";
+                else if ( ( ( uFilterFlags ) & OnAir ) != 0 )
+                    sStateFilter = " ([CallState] & 8) = 8";
+                else if ( ( ( uFilterFlags ) & Pretalk ) != 0 )
+                    sStateFilter = " ([CallState] & 10) = 2";
 
-                if ( ( a.Length > 0) && ( b.Length > 0) )
-                    l = a + " AND " + b + " ";
-                else if (a.Length > 0)
-                    l = a;
-                else if (b.Length > 0)
-                    l = b;
+                if ( ( sDirectionFilter.Length > 0) && ( sStateFilter.Length > 0) )
+                    sFlagFilter = sDirectionFilter + " AND " + sStateFilter + " ";
+                else if (sDirectionFilter.Length > 0)
+                    sFlagFilter = sDirectionFilter;
+                else if (sStateFilter.Length > 0)
+                    sFlagFilter = sStateFilter;
 
-                if (l.Length > 0 )
+                if (sFlagFilter.Length > 0 )
                     if (Filter.Length == 0)
-                        Filter = l;
+                        Filter = sFlagFilter;
                     else
-                        Filter = Filter + " AND " + "( " + l + " ) ";
+                        Filter = Filter + " AND " + "( " + sFlagFilter + " ) ";
 
                 IEnumerable<HistoryItem> HistoryData = null;
                 if (Filter.Length == 0)

@@ -173,10 +173,9 @@ namespace SqlInterface
                 nCallerId = NewHistoryDetails.CallerID ?? 0;
                 try
                 {
-                    Int32 HistoryId = Id;
-                    if (HistoryId > 0)
+                    if (Id > 0)
                     {
-                        OldHistoryInfo = _CallerDb.TH_Histories.Where(History => History.HistoryID == HistoryId).FirstOrDefault();
+                        OldHistoryInfo = _CallerDb.TH_Histories.Where(History => History.HistoryID == Id).FirstOrDefault();
                         if (OldHistoryInfo == null)
                         {
                             return nRet_HistoryId = 0;// no history found for this history id
@@ -398,7 +397,7 @@ namespace SqlInterface
                 String NewPhoneNumber = "", NewFormattedNumber = "";
                 // A caller id of int.MinValue or a connection type of 66 stores the number exactly
                 // as it was given, without formatting.
-                if ((nCallerId == int.MinValue) || (nConnectionType == 66))
+                if ((nCallerId == int.MinValue) || (nConnectionType == WhatsAppConnectionType))
                 {
                     cellCallHistory.PhoneNumber = Number;
                 }

@@ -235,7 +235,7 @@ namespace SqlInterface
                 // Building the query asks for every column the data context maps for this table,
                 // so one missing column raises 207 and a missing table raises 208. Whether a row
                 // with ID 1 exists does not matter: an empty result still counts as up to date.
-                var macStatus =
+                var dbSocialMediaAccount =
                     ( from macSocialMediaAccount in _CallerDb.TH_SocialMediaAccounts
                       where macSocialMediaAccount.ApplicationID == 1
                       select macSocialMediaAccount ).FirstOrDefault();
@@ -476,10 +476,10 @@ namespace SqlInterface
             {
                 // The query runs only to probe the schema through FirstOrDefault. HistoryID 1 need
                 // not exist.
-                var iLayoutWidth =
-                    ( from macLayout in _CallerDb.TH_Histories
-                      where macLayout.HistoryID == 1
-                      select macLayout ).FirstOrDefault();
+                var dbHistory =
+                    ( from macHistory in _CallerDb.TH_Histories
+                      where macHistory.HistoryID == 1
+                      select macHistory ).FirstOrDefault();
 
                 bNeedsUpdate = false;
             }
@@ -741,10 +741,10 @@ namespace SqlInterface
             {
                 // The same column probe for TH_ShowProfiles: any mapped column that is missing
                 // gives 207 and marks the table as needing an update.
-                var iLayoutWidth =
-                    ( from macLayout in _CallerDb.TH_ShowProfiles
-                      where macLayout.ShowProfileID == 1
-                      select macLayout ).FirstOrDefault();
+                var dbShowProfile =
+                    ( from macShowProfile in _CallerDb.TH_ShowProfiles
+                      where macShowProfile.ShowProfileID == 1
+                      select macShowProfile ).FirstOrDefault();
 
                 bNeedsUpdate = false;
             }
@@ -996,7 +996,7 @@ namespace SqlInterface
             {
                 // The same probe for TH_Layouts. An empty table with all columns present returns
                 // false.
-                var iLayoutWidth =
+                var dbLayout =
                     ( from macLayout in _CallerDb.TH_Layouts
                       where macLayout.LayoutID == 1
                       select macLayout ).FirstOrDefault();

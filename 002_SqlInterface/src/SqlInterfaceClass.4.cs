@@ -799,7 +799,7 @@ SET IDENTITY_INSERT TH_ContentFilter OFF", nI + 1);
                 CreateDataContext();
             }
 
-            return IsNeedUpdatePhoneTypeEntry(5, 0x40) || IsNeedUpdatePhoneTypeEntry(6, 0x42);
+            return IsNeedUpdatePhoneTypeEntry(TEAMS_CALL_PHONE_TYPEID, CM_CS_TEAMS) || IsNeedUpdatePhoneTypeEntry(WHATSAPP_CALL_PHONE_TYPEID, CM_CS_WHATSAPP);
         }
 
         /// <summary>
@@ -926,8 +926,8 @@ nPhoneTypeId, sPhoneType, nConnectionType, nCodecParameter
             {
                 // Only an entry that does not match yet is updated, so a row that already matches
                 // is not copied once more and its numbers stay where they are.
-                if (IsNeedUpdatePhoneTypeEntry(5, 0x40)) UpdatePhoneTypeEntry(5, 0x40, "TEAMS", 1);
-                if (IsNeedUpdatePhoneTypeEntry(6, 0x42)) UpdatePhoneTypeEntry(6, 0x42, "WhatsApp", 2);
+                if (IsNeedUpdatePhoneTypeEntry(TEAMS_CALL_PHONE_TYPEID, CM_CS_TEAMS)) UpdatePhoneTypeEntry(TEAMS_CALL_PHONE_TYPEID, CM_CS_TEAMS, "TEAMS", 1);
+                if (IsNeedUpdatePhoneTypeEntry(WHATSAPP_CALL_PHONE_TYPEID, CM_CS_WHATSAPP)) UpdatePhoneTypeEntry(WHATSAPP_CALL_PHONE_TYPEID, CM_CS_WHATSAPP, "WhatsApp", 2);
 
                 // Needed, if in same db has already table TH_PhoneType with default entries
                 if (!IsNeedUpdatePhoneTypeTableForCollaborationServer())

@@ -551,8 +551,7 @@ namespace SqlInterface
         // IS_MEMBER returns 1 only for membership, so 0 or null both count as no db_owner role;
         // this hint is only sent after a failed update, because creating and altering tables needs
         // that role.
-        bool bIsOwner = _CallerDb?.IsMember("db_owner") == 1;
-        if (bIsOwner == false)
+        if (_CallerDb?.IsMember("db_owner") != 1)
           SendMsg(0, 0, "Database user has no db_owner right");
       }
 
@@ -659,15 +658,15 @@ namespace SqlInterface
           if (nParameterCount > 0)
             _slistAnonymousCallSignalling = Parameters[0].ToLower().Split(';').ToList<string>();
           _bRespectAnonymityRequest = nParameterCount > 1 ? atol(Parameters[1]) != 0 : true;
-          _sAnonymityRequestInfo = nParameterCount > 2 ? (string)Parameters[2] : "Anonymity requested";
+          _sAnonymityRequestInfo = nParameterCount > 2 ? Parameters[2] : "Anonymity requested";
           break;
 
         case 2: // type of phone
           _nCurrentLineInterface = nParameterCount > 0 ? (int)atol(Parameters[0]) : -1;
           _nPotsIsndInternalNumberLength = nParameterCount > 1 ? (int)atol(Parameters[1]) : 0;
-          _sPotsIsdnPbxNumber = nParameterCount > 2 ? (string)Parameters[2] : "";
+          _sPotsIsdnPbxNumber = nParameterCount > 2 ? Parameters[2] : "";
           _nSipInternalNumberLength = nParameterCount > 3 ? (int)atol(Parameters[3]) : 0;
-          _sSipPbxNumber = nParameterCount > 4 ? (string)Parameters[4] : "";
+          _sSipPbxNumber = nParameterCount > 4 ? Parameters[4] : "";
           break;
 
         case 3: // application setup

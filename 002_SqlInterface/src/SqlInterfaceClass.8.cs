@@ -51,7 +51,7 @@ namespace SqlInterface
                             // Caller for WebRTC doors not yet known
                             var answerCaller = new TH_Caller
                                                {
-                                                   CallerID = unchecked((int)0xA0000000),
+                                                   CallerID = INVALID_CALLER_ID_ANONYMOUS,
                                                    FirstName = "",
                                                    LastName = foundWebRtc.FullName,
                                                    Email = foundWebRtc.Email,

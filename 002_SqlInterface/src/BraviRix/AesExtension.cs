@@ -39,19 +39,19 @@ namespace BraviRix
 
                 if (iKeyArraySize < initValueLength)
                 {
-                    System.Array.Copy((System.Array)initArray, 0, (System.Array)Key, 0, iKeyArraySize);
+                    System.Array.Copy(initArray, 0, Key, 0, iKeyArraySize);
                     int iRemaining = initValueLength - iKeyArraySize;
 
                     if (iIVArraySize < iRemaining)
                     {
-                        System.Array.Copy((System.Array)initArray, iKeyArraySize, (System.Array)IV, 0, iIVArraySize);
+                        System.Array.Copy(initArray, iKeyArraySize, IV, 0, iIVArraySize);
                     }
                     else
                     {
-                        System.Array.Copy((System.Array)initArray, iKeyArraySize, (System.Array)IV, 0, iRemaining);
+                        System.Array.Copy(initArray, iKeyArraySize, IV, 0, iRemaining);
 
                         int iRemainingForIV = iIVArraySize - iRemaining;
-                        System.Array.Copy((System.Array)initArray, 0, (System.Array)IV, iRemaining, iRemainingForIV);
+                        System.Array.Copy(initArray, 0, IV, iRemaining, iRemainingForIV);
                     }
                 }
                 else
@@ -61,7 +61,7 @@ namespace BraviRix
                     int index = 0;
                     do
                     {
-                        System.Array.Copy((System.Array)initArray, index, (System.Array)Key, iCopied, initValueLength);
+                        System.Array.Copy(initArray, index, Key, iCopied, initValueLength);
                         iCopied += initValueLength;
                         iRemaining = iKeyArraySize - iCopied;
 
@@ -70,7 +70,7 @@ namespace BraviRix
                     List<byte> keyBytes = new List<byte>(Key);
                     keyBytes.Reverse();
 
-                    System.Array.Copy((System.Array)keyBytes.ToArray(), 0, (System.Array)IV, 0, iIVArraySize);
+                    System.Array.Copy(keyBytes.ToArray(), 0, IV, 0, iIVArraySize);
                 }
 
                 return true;

@@ -196,7 +196,7 @@ namespace BraviRix
 
                 for (i = 0; i < decodedLen; ++i)
                     {
-                    c = (char)HexBytes[i];
+                    c = HexBytes[i];
                     if ((c == '\n') || (c == '\r'))
                         {
                         decodedText[i] = c;
