@@ -347,7 +347,7 @@ partial class Session
         c.CreateFunction("newsequentialid", () =>
         {
             var b = Guid.NewGuid().ToByteArray();
-            BitConverter.GetBytes(Interlocked.Increment(ref sequential) + Started.Ticks / 10000).Reverse().Skip(2).ToArray().CopyTo(b, 10);
+            BitConverter.GetBytes(Interlocked.Increment(ref sequential) + Started.Ticks / TimeSpan.TicksPerMillisecond).Reverse().Skip(2).ToArray().CopyTo(b, 10);
             return new Guid(b).ToString("D").ToUpperInvariant();
         });
         c.CreateFunction("is_member", (string role) => role?.ToLowerInvariant() switch
@@ -377,7 +377,7 @@ partial class Session
                 "month" or "mm" or "m" => (y.Year - x.Year) * 12 + y.Month - x.Month,
                 "day" or "dd" or "d" => (long)(y.Date - x.Date).TotalDays,
                 "hour" or "hh" => (long)(y.Date.AddHours(y.Hour) - x.Date.AddHours(x.Hour)).TotalHours,
-                "minute" or "mi" or "n" => (long)Math.Floor((y.Ticks / TimeSpan.TicksPerMinute - x.Ticks / TimeSpan.TicksPerMinute) * 1.0),
+                "minute" or "mi" or "n" => y.Ticks / TimeSpan.TicksPerMinute - x.Ticks / TimeSpan.TicksPerMinute,
                 "millisecond" or "ms" => (long)(y - x).TotalMilliseconds,
                 _ => y.Ticks / TimeSpan.TicksPerSecond - x.Ticks / TimeSpan.TicksPerSecond
             };

@@ -124,15 +124,15 @@ class Connection
         for (int i = 0; i < opts.Length; i++)
         {
             o.W.Write((byte)i);
-            o.W.Write(BinaryPrimitivesBE(off));
-            o.W.Write(BinaryPrimitivesBE(opts[i].Length));
+            o.W.Write(UInt16BigEndian(off));
+            o.W.Write(UInt16BigEndian(opts[i].Length));
             off += opts[i].Length;
         }
         o.W.Write((byte)0xFF);
         foreach (var x in opts) o.W.Write(x);
     }
 
-    static byte[] BinaryPrimitivesBE(int v) => new[] { (byte)(v >> 8), (byte)v };
+    static byte[] UInt16BigEndian(int v) => new[] { (byte)(v >> 8), (byte)v };
 
     bool Login(byte[] d, Out o)
     {

@@ -409,7 +409,7 @@ partial class Session : IDisposable
         if (m.Contains("UNIQUE constraint failed:"))
         {
             var tc = After("UNIQUE constraint failed:").Split(", ")[0].Split('.');
-            return e.SqliteExtendedErrorCode == 1555
+            return e.SqliteExtendedErrorCode == raw.SQLITE_CONSTRAINT_PRIMARYKEY
                 ? new SqlError(2627, $"Violation of PRIMARY KEY constraint 'PK_{tc[0]}'. Cannot insert duplicate key in object 'dbo.{tc[0]}'.", 14)
                 : new SqlError(2601, $"Cannot insert duplicate key row in object 'dbo.{tc[0]}' with unique index on '{tc[^1]}'.", 14);
         }

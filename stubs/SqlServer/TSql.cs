@@ -75,7 +75,7 @@ record SqlType(string Name, int Len = 0, int Prec = 0, int Scale = 0)
     public static SqlType FromDecl(string decl)
     {
         if (string.IsNullOrEmpty(decl)) return null;
-        var t = SqlServerStandIn.TSql.Lex(decl.Replace("identity", "", StringComparison.OrdinalIgnoreCase).Replace("(-1)", "(max)"));
+        var t = TSql.Lex(decl.Replace("identity", "", StringComparison.OrdinalIgnoreCase).Replace("(-1)", "(max)"));
         int i = 0;
         try { return Read(t, ref i); } catch { return null; }
     }
