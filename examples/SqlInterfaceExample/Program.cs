@@ -27,7 +27,7 @@ static class Program
         }
         Console.WriteLine($"connected to {database} on {server}");
         // formatting (in-house label, local town, home country, country code id, area code), line interface SIP,
-        // application setup (system index 0, auto lock 4 min)
+        // application setup (system index 0, auto lock 4 h)
         var parameters = new List<string> { "Internal", "Berlin", "Deutschland", "0", "030" };
         sql.SetParameter(0, ref parameters);
         parameters = new List<string> { "6", "3", "", "3", "" };

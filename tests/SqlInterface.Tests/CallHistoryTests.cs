@@ -40,7 +40,7 @@ public class CallHistoryTests
         return id;
     }
 
-    // A call on line index 0 that ended minutesAgo before noon; pre-talk, on-air, incoming as given.
+    // A 3-minute call on the given line (index 0 by default) that ended minutesAgo before noon, with 5 s pre-talk; on-air and incoming as given.
     bool Call(SqlInterfaceClass sql, string number, int callerId, int minutesAgo, bool incoming, int onAir, int line = 0, int connectionType = 0, bool? privacy = null, string name = null)
     {
         var end = noon.AddMinutes(-minutesAgo);
